@@ -6,7 +6,6 @@ using System.IO.Compression;
 
 using Wellanor.Capability;
 using Wellanor.Util;
-using Wellanor.Client.Message;
 
 namespace Wellanor
 {	

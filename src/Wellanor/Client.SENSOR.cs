@@ -3,7 +3,6 @@ using System;
 
 
 using Wellanor.Client;
-using Wellanor.System;
 using Wellanor.Util;
 using Wellanor.Manager;
 

@@ -8,8 +8,6 @@ using System.Text;
 using System.IO.Compression;
 
 using Wellanor;
-using Wellanor.Client.Message;
-using Wellanor.Client.Message.Message;
 using Wellanor.Util;
 
 namespace Wellanor

@@ -1,4 +1,4 @@
-using Wellanor.Util.HashUtil;
+using static Wellanor.Util.HashUtil;
 using MsgPack;
 using System;
 using System.Collections;

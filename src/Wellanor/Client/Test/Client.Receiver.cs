@@ -4,8 +4,6 @@ using System;
 using Ionic.Zlib;
 
 using Wellanor.Util;
-using Wellanor.Client.Message;
-using Wellanor.Client.Message.Message;
 using Wellanor.Server;
 
 namespace Wellanor.Client.Test

@@ -5,10 +5,8 @@ using System.Net;
 using System.Net.Sockets;
 
 using Wellanor;
-using Wellanor.Client.Message;
 using Wellanor.Util;
 
-using Wellanor.Client.Message.Message;
 
 namespace Wellanor.Client.Test
 {

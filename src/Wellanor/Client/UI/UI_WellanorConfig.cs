@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Wellanor.Util;
-using Wellanor.Util.Network;
 
 namespace Wellanor.Client.UI
 {

@@ -1,0 +1,49 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Wellanor.Tests
+{
+	/// <summary>
+	/// Runs the player loop on a thread of its own for the whole test run, as the host program would.
+	/// </summary>
+	public static class Host
+	{
+		private static readonly object sLock = new object();
+		private static bool sStarted;
+
+		/// <summary>Runs the action on the loop's thread between two frames, starting the loop first if need be.</summary>
+		public static void OnLoop(Action action)
+		{
+			lock (sLock)
+			{
+				if (!sStarted)
+				{
+					sStarted = true;
+					Thread loop = new Thread(PlayerLoop.Run);
+					loop.IsBackground = true;
+					loop.Start();
+				}
+			}
+			ManualResetEventSlim done = new ManualResetEventSlim();
+			Action once = null;
+			once = () => { PlayerLoop.OnFrame -= once; action(); done.Set(); };
+			PlayerLoop.OnFrame += once;
+			Assert.True(done.Wait(10000), "the player loop did not run");
+		}
+
+		public static void WaitUntil(Func<bool> condition, double seconds = 5)
+		{
+			Stopwatch clock = Stopwatch.StartNew();
+			while (!condition())
+			{
+				Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out");
+				Thread.Sleep(10);
+			}
+		}
+	}
+}
