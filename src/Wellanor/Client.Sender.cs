@@ -20,6 +20,8 @@ namespace Wellanor
 		private int mPort = 11112;
 		private string mIp = "localhost";
 		
+		public static IPAddress broadcastAddress = IPAddress.Broadcast;
+		
 		
 		public UDPSender()
 		{
@@ -79,7 +81,7 @@ namespace Wellanor
 			
 			// Alloc Sockets
 			UdpClient client = new UdpClient();
-			IPEndPoint endPoint = new IPEndPoint(IPAddress.Broadcast, port);
+			IPEndPoint endPoint = new IPEndPoint(broadcastAddress, port);
 			
 			// Send
 			client.Send(message, message.Length, endPoint);

@@ -1,8 +1,12 @@
 // Stand-in for the Unity engine's services: Debug, Time, Application, PlayerPrefs (kept in a file of the
-// program's own), Resources (from a Resources/ folder beside the program, and templates the start registers)
-// and Texture2D (keeps the PNG bytes it is given and reads its size from them).
+// program's own), Resources (from a Resources/ folder beside the program, and templates the start registers),
+// Texture2D (keeps the PNG bytes it is given and reads its size from them), ScriptableObjects from JSON files
+// and silent AudioClips from WAV files.
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Diagnostics;
 using System.IO;
 using System.Text.Json;
@@ -51,7 +55,7 @@ namespace UnityEngine
 	{
 		public static int targetFrameRate = -1;
 		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
-		public static SystemLanguage systemLanguage = SystemLanguage.English;
+		public static SystemLanguage systemLanguage = (Environment.GetEnvironmentVariable("LANG") ?? "").StartsWith("ja") ? SystemLanguage.Japanese : SystemLanguage.English;
 		public static bool isPlaying { get { return true; } }
 		public static void Quit() { PlayerLoop.sQuitRequested = true; }
 	}
@@ -121,6 +125,8 @@ namespace UnityEngine
 
 		/// <summary>Registers an object that Resources.Load returns for the path (a template that a scene would ship).</summary>
 		public static void Register(string path, Object obj) { lock (sRegistered) sRegistered[path] = obj; }
+		// A template is kept inactive, out of the scene, as a prefab is; its clones are active.
+		internal static bool IsTemplate(Object obj) { lock (sRegistered) return sRegistered.ContainsValue(obj); }
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
@@ -135,8 +141,62 @@ namespace UnityEngine
 				tex.name = Path.GetFileName(path);
 				return tex.LoadImage(File.ReadAllBytes(png)) ? tex : null;
 			}
+			string json = Path.Combine(root, path + ".json");
+			if (File.Exists(json))
+			{
+				Object asset = Asset(JsonDocument.Parse(File.ReadAllText(json)).RootElement);
+				asset.name = Path.GetFileName(path);
+				return type.IsInstanceOfType(asset) ? asset : null;
+			}
+			string wav = Path.Combine(root, path + ".wav");
+			if (File.Exists(wav) && type.IsAssignableFrom(typeof(AudioClip)))
+			{
+				AudioClip clip = new AudioClip();
+				clip.name = Path.GetFileName(path);
+				return clip;
+			}
 			return null;
 		}
 		public static void UnloadUnusedAssets() { }
+
+		// A ScriptableObject of the type that "$type" names, its fields filled as Unity's serializer would:
+		// public fields and [SerializeField] ones, nested [Serializable] classes, arrays and lists.
+		private static Object Asset(JsonElement json)
+		{
+			string name = json.GetProperty("$type").GetString();
+			Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
+			return (Object)Fill(Activator.CreateInstance(type, true), json);
+		}
+
+		private static object Fill(object target, JsonElement json)
+		{
+			for (Type t = target.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					JsonElement value;
+					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && json.TryGetProperty(f.Name, out value))
+						f.SetValue(target, Value(value, f.FieldType));
+				}
+			}
+			return target;
+		}
+
+		private static object Value(JsonElement json, Type type)
+		{
+			if (type.IsEnum) return json.ValueKind == JsonValueKind.String ? Enum.Parse(type, json.GetString()) : Enum.ToObject(type, json.GetInt32());
+			if (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)))
+			{
+				Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+				IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+				foreach (JsonElement e in json.EnumerateArray()) list.Add(Value(e, element));
+				if (!type.IsArray) return list;
+				Array array = Array.CreateInstance(element, list.Count);
+				list.CopyTo(array, 0);
+				return array;
+			}
+			if (type.IsClass && type != typeof(string)) return Fill(Activator.CreateInstance(type, true), json);
+			return JsonSerializer.Deserialize(json.GetRawText(), type);
+		}
 	}
 }

@@ -46,10 +46,12 @@ namespace UnityEngine
 
 		private static Object Clone(Object original)
 		{
+			if (!(original is GameObject) && !(original is Component)) return (Object)original.MemberwiseClone();
 			GameObject go = original as GameObject ?? ((Component)original).gameObject;
 			var map = new Dictionary<Object, Object>();
 			GameObject copy = go.CloneHierarchy(map, null);
 			copy.name = go.name + "(Clone)";
+			copy.mActiveSelf |= Resources.IsTemplate(go);
 			foreach (var pair in map)
 				if (pair.Value is Component && !(pair.Value is Transform)) Remap((Component)pair.Value, map);
 			copy.transform.Activated();
@@ -202,6 +204,7 @@ namespace UnityEngine
 		public GameObject gameObject { get { return mGameObject; } }
 		public Transform transform { get { return mGameObject.transform; } }
 		public override string name { get { return mGameObject.name; } set { mGameObject.name = value; } }
+		public Renderer renderer { get { return mGameObject.GetComponent<Renderer>(); } }
 
 		public Component GetComponent(Type type) { return mGameObject.GetComponent(type); }
 		public T GetComponent<T>() { return mGameObject.GetComponent<T>(); }

@@ -212,6 +212,7 @@ namespace UnityEngine
 		public static void Step()
 		{
 			Time.NextFrame();
+			Input.NextFrame();
 			foreach (MonoBehaviour b in Live())
 			{
 				if (b.mStarted || b.mDestroyed || !b.mAwoken || !b.isActiveAndEnabled) continue;

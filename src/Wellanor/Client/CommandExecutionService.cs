@@ -41,6 +41,8 @@ namespace Wellanor.Client
                 case ServerCommandType.PLAY_SOUND:
                     if (ClientProperty.useSound)
                     {
+                        SoundID id = Util.PacketUtil.Unpack<SoundID>((byte[])args[0]);
+                        SoundManager.Instance.PlaySE(id.ToString());
                     }
                     break;
             }

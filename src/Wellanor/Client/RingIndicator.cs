@@ -281,6 +281,7 @@ namespace Wellanor.Client
             Color c = sp.color;
             c.a = 0;
             opRatio = 0;
+            openingCompletedCallback = onComplete;
             iTween.ValueTo(gameObject,
                 iTween.Hash(
                      "from"         , 0f 

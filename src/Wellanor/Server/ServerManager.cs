@@ -167,6 +167,10 @@ namespace Wellanor.Server
 		
 		public void Disconnect()
 		{
+			UDPDisconnectReplyService service = mStateMachine.Current.GetService<UDPDisconnectReplyService>();
+			if (service != null)
+				service.Reply();
+
 			Singleton<ServerReceiver>.Instance.StartBroadcastReceiverThread();
 
 			Reset();

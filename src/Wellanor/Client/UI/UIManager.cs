@@ -165,7 +165,7 @@ namespace Wellanor.Client.UI
 				// If Dialog is Opened, close dialog
 				if (m_dialogOpened)
 				{
-					if (m_Dialog.CurentType == Dialog.Type.Message)
+					if (m_Dialog.CurentType == Dialog.Type.OK)
 					{
 						CloseDialog(Dialog.Result.Yes);
 					}

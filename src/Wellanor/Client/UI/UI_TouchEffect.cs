@@ -28,7 +28,7 @@ namespace Wellanor.Client.UI
             // タッチ
             if (Input.touchCount > 0)
             {
-                foreach (Touch touch in Input.touches)
+                foreach (UnityEngine.Touch touch in Input.touches)
                 {
                     // 動的に生成？
                     if (!m_TouchEffectList.ContainsKey(touch.fingerId))
