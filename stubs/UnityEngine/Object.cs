@@ -97,6 +97,7 @@ namespace UnityEngine
 		{
 			this.name = name;
 			mTransform = (Transform)AddComponent(typeof(Transform));
+			PlayerLoop.Track(this);
 			foreach (Type t in components) AddComponent(t);
 		}
 

@@ -133,6 +133,7 @@ namespace UnityEngine
 	public static class PlayerLoop
 	{
 		private static readonly List<MonoBehaviour> sBehaviours = new List<MonoBehaviour>();
+		private static readonly List<GameObject> sGameObjects = new List<GameObject>();
 		private static readonly List<KeyValuePair<Object, float>> sDestroyQueue = new List<KeyValuePair<Object, float>>();
 		private static readonly Dictionary<string, MethodInfo> sMethods = new Dictionary<string, MethodInfo>();
 		private static float sFixedTime;
@@ -192,9 +193,10 @@ namespace UnityEngine
 			if (b.mEnabled) Call(b, "OnDisable");
 		}
 
+		internal static void Track(GameObject go) { lock (sGameObjects) sGameObjects.Add(go); }
 		internal static IEnumerable<GameObject> AllGameObjects()
 		{
-			lock (sBehaviours) return sBehaviours.Where(b => !b.mDestroyed).Select(b => b.gameObject).Distinct().ToArray();
+			lock (sGameObjects) return sGameObjects.ToArray();
 		}
 
 		private static MonoBehaviour[] Live()
@@ -287,6 +289,7 @@ namespace UnityEngine
 				foreach (Component c in go.mComponents.ToArray()) DestroyNow(c);
 				if (go.transform.mParent != null) go.transform.mParent.mChildren.Remove(go.transform);
 				go.mDestroyed = true;
+				lock (sGameObjects) sGameObjects.Remove(go);
 				return;
 			}
 			MonoBehaviour b = obj as MonoBehaviour;

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using UnityEngine;
+using Wellanor.Server;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -15,11 +16,29 @@ namespace Wellanor.Tests
 	{
 		private static readonly object sLock = new object();
 		private static bool sStarted;
+		private static ServerManager sServer;
+
+		/// <summary>The game side, joined as the game example joins it, answering beacons.</summary>
+		public static ServerManager Server
+		{
+			get
+			{
+				lock (sLock)
+				{
+					if (sServer == null) OnLoop(() => sServer = GameExample.Build("TestGame"));
+				}
+				WaitUntil(() => sServer.GetCurrentStateName() != "");
+				// a test that failed half way leaves its phone behind
+				if (sServer.GetCurrentStateName() != "AppInfo") sServer.RestartServer();
+				WaitUntil(() => sServer.GetCurrentStateName() == "AppInfo" && !sServer.IsConnected);
+				return sServer;
+			}
+		}
 
 		/// <summary>Runs the action on the loop's thread between two frames, starting the loop first if need be.</summary>
 		public static void OnLoop(Action action)
 		{
-			lock (sLock)
+			lock (typeof(Host))
 			{
 				if (!sStarted)
 				{

@@ -13,19 +13,7 @@ namespace Wellanor.Tests
 	/// </summary>
 	public class ServerTests
 	{
-		private static readonly object sLock = new object();
-		private static ServerManager sManager;
-
-		public ServerTests()
-		{
-			lock (sLock)
-			{
-				if (sManager == null) Host.OnLoop(() => sManager = GameExample.Build("TestGame"));
-			}
-			// a test that failed half way leaves its phone behind
-			if (sManager.GetCurrentStateName() != "AppInfo") sManager.RestartServer();
-			Host.WaitUntil(() => sManager.GetCurrentStateName() == "AppInfo" && !sManager.IsConnected);
-		}
+		private readonly ServerManager mManager = Host.Server;
 
 		[Fact]
 		public void BeaconGetsAppInfo()
@@ -130,7 +118,7 @@ namespace Wellanor.Tests
 			using (TestPhone phone = new TestPhone())
 			{
 				phone.Connect();
-				sManager.ClientVibrate();
+				mManager.ClientVibrate();
 				byte[] vibrate = phone.Receive((int)AppPacketType.COMMAND);
 				Assert.Equal((int)ServerCommandType.VIBRATE, BitConverter.ToInt32(vibrate, 0));
 				Assert.Equal(phone.serverGuid, new Guid(PacketUtil.SubArray(vibrate, 4, 16)));
@@ -139,7 +127,7 @@ namespace Wellanor.Tests
 				// one command a phone frame: the phone's next frame lets the next one go
 				phone.SendData(TestPhone.Sensor(1280, 720, ScreenOrientation.Landscape));
 				Host.WaitUntil(() => Wellanor.Time.frameCount == TestPhone.frames);
-				sManager.ClientPlaySound(SoundID.CONFIRM);
+				mManager.ClientPlaySound(SoundID.CONFIRM);
 				byte[] sound = phone.Receive((int)AppPacketType.COMMAND);
 				Assert.Equal((int)ServerCommandType.PLAY_SOUND, BitConverter.ToInt32(sound, 0));
 				Assert.Equal(phone.serverGuid, new Guid(PacketUtil.SubArray(sound, 4, 16)));
@@ -173,7 +161,7 @@ namespace Wellanor.Tests
 				phone.Send(ClientPacketType.KEEP_ALIVE, other.ToByteArray());
 				Assert.Null(phone.Receive((int)AppPacketType.ALIVE, 0.5));
 				Assert.NotEqual(new Vector3(5, 5, 5), Wellanor.Input.acceleration);
-				Assert.Equal("Connected", sManager.GetCurrentStateName());
+				Assert.Equal("Connected", mManager.GetCurrentStateName());
 				phone.Disconnect();
 			}
 		}
@@ -185,12 +173,12 @@ namespace Wellanor.Tests
 			{
 				bool failed = false;
 				Action onFailed = () => failed = true;
-				sManager.OnPairingFailedEvent += onFailed;
+				mManager.OnPairingFailedEvent += onFailed;
 				Assert.NotNull(phone.Pair());
-				Assert.Equal("Pairing", sManager.GetCurrentStateName());
+				Assert.Equal("Pairing", mManager.GetCurrentStateName());
 				Host.WaitUntil(() => failed, 15);
-				sManager.OnPairingFailedEvent -= onFailed;
-				Host.WaitUntil(() => sManager.GetCurrentStateName() == "AppInfo");
+				mManager.OnPairingFailedEvent -= onFailed;
+				Host.WaitUntil(() => mManager.GetCurrentStateName() == "AppInfo");
 				phone.SendBeacon();
 				Assert.NotNull(phone.Receive((int)AppPacketType.APPINFO));
 			}
@@ -202,10 +190,10 @@ namespace Wellanor.Tests
 			using (TestPhone phone = new TestPhone())
 			{
 				phone.Connect();
-				Host.WaitUntil(() => sManager.GetCurrentStateName() == "WaitForReconnect", 25);
-				Assert.False(sManager.IsConnected);
+				Host.WaitUntil(() => mManager.GetCurrentStateName() == "WaitForReconnect", 25);
+				Assert.False(mManager.IsConnected);
 				phone.SendData(TestPhone.Sensor(1280, 720, ScreenOrientation.Landscape));
-				Host.WaitUntil(() => sManager.IsConnected);
+				Host.WaitUntil(() => mManager.IsConnected);
 				phone.Send(ClientPacketType.KEEP_ALIVE, phone.clientGuid.ToByteArray());
 				Assert.NotNull(phone.Receive((int)AppPacketType.ALIVE));
 				phone.Disconnect();
