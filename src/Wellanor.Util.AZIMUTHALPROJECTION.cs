@@ -33,7 +33,7 @@ public class AzimuthalProjection {
 		float k = c/Mathf.Sin(c);
 
 		float x = k*Mathf.Cos(t)*Mathf.Sin(l-m_L0);
-		float y = k*m_CosT1*sinT - m_SinT1*cosTcosDL;
+		float y = k*(m_CosT1*sinT - m_SinT1*cosTcosDL);
 		return new Vector2(x,y);
 	}
 

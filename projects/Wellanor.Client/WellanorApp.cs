@@ -7,6 +7,7 @@ using UnityEngine;
 using Wellanor;
 using Wellanor.Client;
 using Wellanor.Client.UI;
+using Wellanor.Client.UI.Service;
 
 /// <summary>
 /// The phone app's start: it builds what the Unity scene would hold, wired as the inspector would,
@@ -64,13 +65,18 @@ public static class WellanorApp
 		new GameObject("SoundManager", typeof(AudioSource), typeof(SoundManager));
 
 		BuildAppItemTemplate();
+		Template("SearchEffect", 4.0f);
+		Template("BloomingSnowEffect", 5.0f);
 
 		// UI Root: the manager waits for its screens to be wired before its Start
 		GameObject root = new GameObject("UI Root");
 		root.SetActive(false);
-		root.AddComponent<UIRoot>();
+		UIRoot uiRoot = root.AddComponent<UIRoot>();
 		root.AddComponent<UIPanel>();
 		UICamera camera = Child<UICamera>(root, "Camera", typeof(Camera));
+		Child(root, "SearchEffects", typeof(UISearchEffectService));
+		Child(root, "ConnectedEffects", typeof(UIConnectedEffectService));
+		Wire(Child<UI_TouchEffect>(root, "TouchEffects"), "uiRoot", uiRoot, "touchEffectPrefab", Template("TouchEffect", 0));
 
 		BGController background = Child<BGController>(root, "Background");
 		UISprite noise = Child<UISprite>(background.gameObject, "Noise", typeof(UISpriteAnimation));
@@ -164,6 +170,17 @@ public static class WellanorApp
 		item.AddComponent<UIButtonMessage>();
 		item.AddComponent<UIButtonDragMessage>();
 		Resources.Register("AppItem_Template", item);
+	}
+
+	/// <summary>An effect's prefab: a sprite that destroys itself after its lifetime (none when 0).</summary>
+	private static GameObject Template(string name, float lifeTime)
+	{
+		GameObject effect = new GameObject(name);
+		effect.SetActive(false);
+		effect.AddComponent<UISprite>();
+		if (lifeTime > 0) Wire(effect.AddComponent<AutoDestroy>(), "m_LifeTime", lifeTime);
+		Resources.Register(name, effect);
+		return effect;
 	}
 
 	/// <summary>A typed command: click NAME, quit, or one of the device's (touch, back, rotate, ...).</summary>

@@ -269,5 +269,35 @@ namespace Wellanor.Tests
 			Host.WaitUntil(() => root.manualWidth == 720);
 			ClientProperty.useAutoRotation = false;
 		}
+
+		[Fact]
+		public void EffectsPlayWhileTheirStateIsCurrent()
+		{
+			Transform search = GameObject.Find("SearchEffects").transform, connected = GameObject.Find("ConnectedEffects").transform;
+			Host.WaitUntil(() => search.childCount > 0);
+			GameObject first = search.GetChild(0).gameObject;
+			bool aliveAtPreDestroy = false;
+			Host.OnLoop(() => first.GetComponent<AutoDestroy>().onPreDestroy += () => aliveAtPreDestroy = first != null);
+			Host.WaitUntil(() => first == null, 6);
+			Assert.True(aliveAtPreDestroy);
+
+			Connect();
+			Host.WaitUntil(() => connected.childCount > 0 && connected.GetChild(0).name == "BloomingSnowEffect(Clone)");
+			Host.WaitUntil(() => search.childCount == 0, 6);
+			Disconnect();
+			Host.WaitUntil(() => search.childCount > 0);
+		}
+
+		[Fact]
+		public void TouchEffectFollowsTheFinger()
+		{
+			Transform effects = GameObject.Find("TouchEffects").transform;
+			Do("touch 360 640");
+			Host.WaitUntil(() => effects.childCount == 1 && effects.GetChild(0).localPosition == Vector3.zero);
+			Do("touch 540 960");
+			Host.WaitUntil(() => effects.GetChild(0).localPosition == new Vector3(180, 320, 0));
+			Do("release");
+			Host.WaitUntil(() => effects.childCount == 0);
+		}
 	}
 }

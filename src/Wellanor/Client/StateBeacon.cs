@@ -25,6 +25,12 @@ namespace Wellanor.Client
                 mServiceList.Add(iconService);
             }
 
+            UI.Service.UISearchEffectService searchEffect = UI.UIManager.Instance.GetComponentInChildren<UI.Service.UISearchEffectService>();
+            if (searchEffect != null)
+            {
+                mServiceList.Add(searchEffect);
+            }
+
             // Event To Service 
             OnOneShotEventHandler += delegate(int type, object[] args)
             {

@@ -20,6 +20,7 @@ namespace Wellanor.Client
             UDPKeepAliveService keep = ClientManager.Instance.GetComponentInChildren<UDPKeepAliveService>();
             UDPDisconnectRequestService disconn = ClientManager.Instance.GetComponentInChildren<UDPDisconnectRequestService>();
             CommandExecutionService command = ClientManager.Instance.GetComponentInChildren<CommandExecutionService>();
+            UI.Service.UIConnectedEffectService effect = UI.UIManager.Instance.GetComponentInChildren<UI.Service.UIConnectedEffectService>();
 
             if (sensor != null)
             {
@@ -36,6 +37,10 @@ namespace Wellanor.Client
             if (command != null)
             {
                 mServiceList.Add(command);
+            }
+            if (effect != null)
+            {
+                mServiceList.Add(effect);
             }
 
             // Event To Service
