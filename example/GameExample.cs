@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Concurrent;
-using System.Threading;
 using UnityEngine;
 using Wellanor;
 using Wellanor.Server;
@@ -11,7 +9,6 @@ using Wellanor.Server;
 /// </summary>
 public static class GameExample
 {
-	private static readonly ConcurrentQueue<string> sCommands = new ConcurrentQueue<string>();
 	private static string sLastInput;
 
 	/// <summary>
@@ -65,34 +62,33 @@ public static class GameExample
 
 	private static void OnFrame()
 	{
-		ServerManager manager = ServerManager.Instance;
-		if (manager.IsConnected)
+		if (ServerManager.Instance.IsConnected)
 		{
 			string input = DescribeInput();
 			if (input != sLastInput) Debug.Log("GAME> " + input);
 			sLastInput = input;
 		}
+	}
 
-		string line;
-		while (sCommands.TryDequeue(out line))
+	private static void Execute(string line)
+	{
+		ServerManager manager = ServerManager.Instance;
+		string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0) return;
+		switch (words[0])
 		{
-			string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			if (words.Length == 0) continue;
-			switch (words[0])
-			{
-			case "vibrate": manager.ClientVibrate(); break;
-			case "sound":
-				SoundID id;
-				if (words.Length > 1 && Enum.TryParse(words[1], true, out id)) manager.ClientPlaySound(id);
-				else Debug.Log("GAME> sounds: " + string.Join(" ", Enum.GetNames(typeof(SoundID))));
-				break;
-			case "disconnect": manager.Disconnect(); break;
-			case "restart": manager.RestartServer(); break;
-			case "stop": manager.StopServer(); break;
-			case "start": manager.StartServer(); break;
-			case "quit": Application.Quit(); break;
-			default: Debug.Log("GAME> commands: vibrate, sound NAME, disconnect, restart, stop, start, quit"); break;
-			}
+		case "vibrate": manager.ClientVibrate(); break;
+		case "sound":
+			SoundID id;
+			if (words.Length > 1 && Enum.TryParse(words[1], true, out id)) manager.ClientPlaySound(id);
+			else Debug.Log("GAME> sounds: " + string.Join(" ", Enum.GetNames(typeof(SoundID))));
+			break;
+		case "disconnect": manager.Disconnect(); break;
+		case "restart": manager.RestartServer(); break;
+		case "stop": manager.StopServer(); break;
+		case "start": manager.StartServer(); break;
+		case "quit": Application.Quit(); break;
+		default: Debug.Log("GAME> commands: vibrate, sound NAME, disconnect, restart, stop, start, quit"); break;
 		}
 	}
 
@@ -100,15 +96,7 @@ public static class GameExample
 	{
 		Build(args.Length > 0 ? args[0] : "GameExample");
 		PlayerLoop.OnFrame += OnFrame;
-		Thread reader = new Thread(() =>
-		{
-			string line;
-			while ((line = Console.ReadLine()) != null) sCommands.Enqueue(line);
-			sCommands.Enqueue("quit");
-		});
-		reader.IsBackground = true;
-		reader.Start();
 		Debug.Log("GAME> " + ServerProperty.appInfo.appName + " started; type vibrate, sound NAME, disconnect, restart, stop, start or quit");
-		PlayerLoop.Run();
+		PlayerLoop.Run(Execute);
 	}
 }

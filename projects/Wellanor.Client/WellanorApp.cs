@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Concurrent;
 using System.Net;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using Wellanor;
 using Wellanor.Client;
@@ -15,8 +13,6 @@ using Wellanor.Client.UI.Service;
 /// </summary>
 public static class WellanorApp
 {
-	private static readonly ConcurrentQueue<string> sCommands = new ConcurrentQueue<string>();
-
 	/// <summary>Sets the serialized fields of a component by name, as the inspector does.</summary>
 	public static T Wire<T>(T component, params object[] fieldsAndValues)
 	{
@@ -205,20 +201,7 @@ public static class WellanorApp
 		Application.platform = RuntimePlatform.Android;
 
 		Build();
-		PlayerLoop.OnFrame += () =>
-		{
-			string line;
-			while (sCommands.TryDequeue(out line)) Execute(line);
-		};
-		Thread reader = new Thread(() =>
-		{
-			string line;
-			while ((line = Console.ReadLine()) != null) sCommands.Enqueue(line);
-			sCommands.Enqueue("quit");
-		});
-		reader.IsBackground = true;
-		reader.Start();
 		Debug.Log("[app] Wellanor started; broadcast to " + UDPSender.broadcastAddress);
-		PlayerLoop.Run();
+		PlayerLoop.Run(Execute);
 	}
 }

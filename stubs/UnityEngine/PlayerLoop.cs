@@ -249,6 +249,29 @@ namespace UnityEngine
 			Quit();
 		}
 
+		/// <summary>
+		/// Runs the loop while a thread reads typed lines from the console: each line goes to onLine between
+		/// frames, on the loop's thread; the end of input quits.
+		/// </summary>
+		public static void Run(Action<string> onLine)
+		{
+			var lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+			Thread reader = new Thread(() =>
+			{
+				string line;
+				while ((line = Console.ReadLine()) != null) lines.Enqueue(line);
+				Application.Quit();
+			});
+			reader.IsBackground = true;
+			reader.Start();
+			OnFrame += () =>
+			{
+				string line;
+				while (lines.TryDequeue(out line)) onLine(line);
+			};
+			Run();
+		}
+
 		/// <summary>OnApplicationQuit to every object, then each is disabled and destroyed.</summary>
 		public static void Quit()
 		{

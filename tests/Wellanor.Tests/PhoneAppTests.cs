@@ -97,7 +97,7 @@ namespace Wellanor.Tests
 		{
 			Connect();
 			Assert.Equal("TestGame", Label("ConnectedApp"));
-			Assert.Equal(mGame.GetCurrentStateName(), "Connected");
+			Assert.Equal("Connected", mGame.GetCurrentStateName());
 			Disconnect();
 		}
 
