@@ -60,6 +60,12 @@ namespace UnityEngine
 		public static void Rotate()
 		{
 			if (!autoRotation) { Debug.Log("[device] turned; the screen is locked to " + orientation); return; }
+			Turn();
+		}
+
+		// The screen turns a quarter: width and height swap.
+		internal static void Turn()
+		{
 			int w = width; width = height; height = w;
 			orientation = width > height ? ScreenOrientation.LandscapeLeft : ScreenOrientation.Portrait;
 			Debug.Log("[device] screen " + width + "x" + height + " " + (width > height ? "Landscape" : "Portrait"));
@@ -103,9 +109,7 @@ namespace UnityEngine
 			{
 				Device.autoRotation = value == ScreenOrientation.AutoRotation;
 				if (!Device.autoRotation && value != Device.orientation && (value == ScreenOrientation.Portrait) != (Device.orientation == ScreenOrientation.Portrait))
-				{
-					Device.autoRotation = true; Device.Rotate(); Device.autoRotation = false;
-				}
+					Device.Turn();
 			}
 		}
 	}

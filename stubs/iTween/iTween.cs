@@ -23,9 +23,6 @@ public class iTween : MonoBehaviour
 	private bool mLocal, mBegun, mDone, mVector;
 	private Vector3 mFrom, mTo;
 
-	/// <summary>The "name" the tween was given, if any.</summary>
-	public string tweenName { get; private set; }
-
 	/// <summary>Pairs of key and value.</summary>
 	public static Hashtable Hash(params object[] args)
 	{
@@ -62,7 +59,6 @@ public class iTween : MonoBehaviour
 		tween.mDelay = args.ContainsKey("delay") ? Convert.ToSingle(args["delay"]) : 0f;
 		tween.mTime = args.ContainsKey("time") ? Convert.ToSingle(args["time"]) : 1f;
 		tween.mLocal = args.ContainsKey("islocal") && (bool)args["islocal"];
-		tween.tweenName = args["name"] as string;
 	}
 
 	private void End()
