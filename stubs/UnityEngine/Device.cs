@@ -8,9 +8,9 @@ using System.Net;
 
 namespace UnityEngine
 {
-	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, Landscape = 3, LandscapeRight = 4, AutoRotation = 5 }
+	public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, Landscape = 3, LandscapeRight = 4, AutoRotation = 5 }
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-	public enum KeyCode { None = 0, Escape = 27, LeftCommand = 310 }
+	public enum KeyCode { Escape = 27, LeftCommand = 310 }
 
 	public struct Touch
 	{
@@ -34,7 +34,7 @@ namespace UnityEngine
 	public class Compass
 	{
 		public bool enabled;
-		public float headingAccuracy, magneticHeading, trueHeading;
+		public float headingAccuracy, trueHeading;
 		public Vector3 rawVector;
 		public double timestamp;
 	}
@@ -126,7 +126,6 @@ namespace UnityEngine
 		public static Vector3 acceleration { get { return Device.acceleration; } }
 		public static Touch[] touches { get { return sTouches; } }
 		public static int touchCount { get { return sTouches.Length; } }
-		public static Touch GetTouch(int index) { return sTouches[index]; }
 		public static bool GetKeyUp(KeyCode key) { return key == KeyCode.Escape && sBackUp; }
 		public static bool GetKey(KeyCode key) { return false; }
 
@@ -172,25 +171,18 @@ namespace UnityEngine
 		public static NetworkPlayer player { get { return new NetworkPlayer(); } }
 	}
 
-	public class AudioClip : Object
-	{
-		public float length;
-	}
+	public class AudioClip : Object { }
 
 	/// <summary>The phone's audio output: a clip played is printed and remembered in Device.sounds.</summary>
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip;
-		public float volume = 1;
 		public bool loop;
-		public void Play() { PlayOneShot(clip, volume); }
 		public void PlayOneShot(AudioClip c, float volumeScale)
 		{
 			if (c == null) return;
 			lock (Device.sounds) Device.sounds.Add(c.name);
 			Debug.Log("[audio] plays " + c.name);
 		}
-		public void Stop() { }
 	}
 
 	/// <summary>

@@ -14,9 +14,9 @@ using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer }
+	public enum RuntimePlatform { LinuxPlayer, Android }
 	public enum SystemLanguage { English, Japanese }
-	public enum TextureFormat { ARGB32 = 5, RGB24 = 3, RGBA32 = 4 }
+	public enum TextureFormat { RGBA32 = 4 }
 
 	public static class Debug
 	{
@@ -40,7 +40,6 @@ namespace UnityEngine
 		public static float time { get { return sTime; } }
 		public static float deltaTime { get { return sDeltaTime; } }
 		public static float fixedDeltaTime = 0.02f;
-		public static float timeScale = 1f;
 		public static int frameCount { get { return sFrameCount; } }
 		internal static void NextFrame()
 		{
@@ -56,7 +55,6 @@ namespace UnityEngine
 		public static int targetFrameRate = -1;
 		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
 		public static SystemLanguage systemLanguage = (Environment.GetEnvironmentVariable("LANG") ?? "").StartsWith("ja") ? SystemLanguage.Japanese : SystemLanguage.English;
-		public static bool isPlaying { get { return true; } }
 		public static void Quit() { PlayerLoop.sQuitRequested = true; }
 	}
 
@@ -81,8 +79,6 @@ namespace UnityEngine
 		public static int GetInt(string key, int defaultValue) { int v; return int.TryParse(GetString(key, null), out v) ? v : defaultValue; }
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
-		public static bool HasKey(string key) { return GetString(key, null) != null; }
-		public static void DeleteAll() { lock (typeof(PlayerPrefs)) Prefs.Clear(); }
 		public static void Save() { lock (typeof(PlayerPrefs)) File.WriteAllText(path, JsonSerializer.Serialize(Prefs)); }
 	}
 
@@ -129,7 +125,6 @@ namespace UnityEngine
 		internal static bool IsTemplate(Object obj) { lock (sRegistered) return sRegistered.ContainsValue(obj); }
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
-		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type type)
 		{
 			Object found;

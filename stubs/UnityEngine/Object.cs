@@ -2,7 +2,6 @@
 // Behaviour, MonoBehaviour, ScriptableObject): the hierarchy, components, SetActive, SendMessage,
 // Instantiate and Destroy, with the lifecycle calls made by PlayerLoop.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -12,14 +11,12 @@ namespace UnityEngine
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
 
 	public class Object
 	{
 		internal bool mDestroyed;
 		public virtual string name { get; set; }
 
-		public static implicit operator bool(Object o) { return !IsNull(o); }
 		public static bool operator ==(Object a, Object b)
 		{
 			if (IsNull(a) || IsNull(b)) return IsNull(a) && IsNull(b);
@@ -31,17 +28,8 @@ namespace UnityEngine
 		private static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.mDestroyed; }
 
 		public static void Destroy(Object obj) { PlayerLoop.Destroy(obj, 0); }
-		public static void Destroy(Object obj, float t) { PlayerLoop.Destroy(obj, t); }
-		public static void DestroyImmediate(Object obj) { PlayerLoop.DestroyNow(obj); }
 
 		public static Object Instantiate(Object original) { return Clone(original); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			Object clone = Clone(original);
-			Transform t = clone is GameObject ? ((GameObject)clone).transform : clone is Component ? ((Component)clone).transform : null;
-			if (t != null) { t.position = position; t.rotation = rotation; }
-			return clone;
-		}
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original); }
 
 		private static Object Clone(Object original)
@@ -77,13 +65,10 @@ namespace UnityEngine
 				}
 			}
 		}
-
-		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 	}
 
 	public class ScriptableObject : Object
 	{
-		public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
 	}
 
 	public sealed class GameObject : Object
@@ -92,7 +77,6 @@ namespace UnityEngine
 		internal bool mActiveSelf = true;
 		private readonly Transform mTransform;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] components)
 		{
 			this.name = name;
@@ -129,11 +113,9 @@ namespace UnityEngine
 			return c;
 		}
 
-		public Component GetComponent(Type type) { return mComponents.FirstOrDefault(c => type.IsInstanceOfType(c) && c); }
 		public T GetComponent<T>() { return mComponents.OfType<T>().FirstOrDefault(); }
 		public T[] GetComponents<T>() { return mComponents.OfType<T>().ToArray(); }
 		public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
@@ -147,18 +129,7 @@ namespace UnityEngine
 			found.AddRange(mComponents.OfType<T>());
 			foreach (Transform child in mTransform.mChildren.ToArray()) child.gameObject.Collect(found, includeInactive);
 		}
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = mTransform; t != null; t = t.parent)
-			{
-				T c = t.gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
-		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
@@ -207,18 +178,8 @@ namespace UnityEngine
 		public override string name { get { return mGameObject.name; } set { mGameObject.name = value; } }
 		public Renderer renderer { get { return mGameObject.GetComponent<Renderer>(); } }
 
-		public Component GetComponent(Type type) { return mGameObject.GetComponent(type); }
 		public T GetComponent<T>() { return mGameObject.GetComponent<T>(); }
-		public T[] GetComponents<T>() { return mGameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return mGameObject.GetComponentInChildren<T>(); }
-		public T GetComponentInChildren<T>(bool includeInactive) { return mGameObject.GetComponentInChildren<T>(includeInactive); }
-		public T[] GetComponentsInChildren<T>() { return mGameObject.GetComponentsInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return mGameObject.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return mGameObject.GetComponentInParent<T>(); }
-		public void SendMessage(string methodName) { mGameObject.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { mGameObject.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { mGameObject.SendMessage(methodName, value, options); }
-		public void SendMessage(string methodName, SendMessageOptions options) { mGameObject.SendMessage(methodName, options); }
 		internal Component ShallowCopy()
 		{
 			Component c = (Component)MemberwiseClone();
@@ -245,7 +206,7 @@ namespace UnityEngine
 		public bool isActiveAndEnabled { get { return mEnabled && gameObject.activeInHierarchy; } }
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform mParent;
 		internal readonly List<Transform> mChildren = new List<Transform>();
@@ -258,7 +219,6 @@ namespace UnityEngine
 			get { return mParent; }
 			set { SetParent(value, true); }
 		}
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
@@ -287,8 +247,6 @@ namespace UnityEngine
 			get { return mParent == null ? localRotation : mParent.rotation * localRotation; }
 			set { localRotation = mParent == null ? value : Quaternion.Inverse(mParent.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
 		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 		public Vector3 InverseTransformPoint(Vector3 p)
@@ -298,12 +256,9 @@ namespace UnityEngine
 		}
 		public void Rotate(Vector3 eulers) { localRotation = localRotation * Quaternion.Euler(eulers); }
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-		public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
 
 		public int childCount { get { return mChildren.Count; } }
 		public Transform GetChild(int index) { return mChildren[index]; }
-		public Transform Find(string n) { return mChildren.FirstOrDefault(c => c.name == n); }
-		public IEnumerator GetEnumerator() { return mChildren.ToList().GetEnumerator(); }
 
 		// Hierarchy activation: Awake on first activation, then OnEnable; OnDisable when it goes inactive.
 		internal void Activated()

@@ -20,18 +20,16 @@ namespace UnityEngine
 
 	public sealed class Coroutine : YieldInstruction
 	{
-		internal readonly MonoBehaviour mOwner;
 		internal readonly string mMethodName;
-		internal readonly IEnumerator mRoutine;
 		internal readonly Stack<IEnumerator> mStack = new Stack<IEnumerator>();
 		internal float mWakeTime;
 		internal bool mEndOfFrame;
 		internal Coroutine mWaitFor;
 		internal bool mDone;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal Coroutine(IEnumerator routine, string methodName)
 		{
-			mOwner = owner; mRoutine = routine; mMethodName = methodName;
+			mMethodName = methodName;
 			mStack.Push(routine);
 		}
 
@@ -88,14 +86,12 @@ namespace UnityEngine
 		private Coroutine Start(IEnumerator routine, string methodName)
 		{
 			if (routine == null) return null;
-			var co = new Coroutine(this, routine, methodName);
+			var co = new Coroutine(routine, methodName);
 			lock (mCoroutines) mCoroutines.Add(co);
 			co.Advance();
 			return co;
 		}
 		public void StopCoroutine(string methodName) { Stop(c => c.mMethodName == methodName); }
-		public void StopCoroutine(IEnumerator routine) { Stop(c => c.mRoutine == routine); }
-		public void StopCoroutine(Coroutine routine) { Stop(c => c == routine); }
 		public void StopAllCoroutines() { Stop(c => true); }
 		private void Stop(Func<Coroutine, bool> which)
 		{
@@ -116,15 +112,6 @@ namespace UnityEngine
 			}
 			lock (mCoroutines) mCoroutines.RemoveAll(c => c.mDone);
 		}
-
-		public void Invoke(string methodName, float time) { StartCoroutine(InvokeLater(methodName, time)); }
-		private IEnumerator InvokeLater(string methodName, float time)
-		{
-			yield return new WaitForSeconds(time);
-			PlayerLoop.Call(this, methodName);
-		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	/// <summary>

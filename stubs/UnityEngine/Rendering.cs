@@ -20,7 +20,6 @@ namespace UnityEngine
 		private static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
 		public static implicit operator Color32(Color c) { return new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a)); }
 		public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
-		public override string ToString() { return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a); }
 	}
 
 	public static class RenderingExtensions
@@ -51,9 +50,7 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		public Shader shader;
-		public Texture mainTexture;
-		public Material(Shader shader) { this.shader = shader; }
+		public Material(Shader shader) { }
 	}
 
 	public class RenderTexture : Texture
@@ -71,7 +68,7 @@ namespace UnityEngine
 
 	public class MeshRenderer : Renderer { }
 
-	public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+	public enum MeshTopology { Triangles = 0, Lines = 3, LineStrip = 4 }
 
 	public class Mesh : Object
 	{
@@ -122,15 +119,12 @@ namespace UnityEngine
 		public Vector3 direction;
 		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
 		public Vector3 GetPoint(float distance) { return origin + direction * distance; }
-		public override string ToString() { return "Origin: " + origin + ", Dir: " + direction; }
 	}
 
 	public struct RaycastHit
 	{
-		public Vector3 point;
 		public float distance;
 		public Collider collider;
-		public Transform transform { get { return collider == null ? null : collider.transform; } }
 	}
 
 	public class Collider : Component
@@ -182,7 +176,7 @@ namespace UnityEngine
 					if (!c.enabled) continue;
 					float? t = c.Hit(ray);
 					if (t.HasValue && t.Value <= maxDistance && t.Value < hitInfo.distance)
-						hitInfo = new RaycastHit { point = ray.GetPoint(t.Value), distance = t.Value, collider = c };
+						hitInfo = new RaycastHit { distance = t.Value, collider = c };
 				}
 			}
 			return hitInfo.collider != null;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using UnityEngine;
+using Wellanor.Client.Test;
 using Wellanor.Client.UI;
 using Wellanor.Util;
 using Xunit;
@@ -290,6 +291,33 @@ namespace Wellanor.Tests
 			{
 				UnityEngine.Input.gyro.attitude = Quaternion.identity;
 				Destroy(ring.gameObject);
+			}
+		}
+
+		[Fact]
+		public void UDPSendTesterReachesUDPReceiveTester()
+		{
+			GameObject receiver = null, sender = null;
+			StringWriter log = new StringWriter();
+			TextWriter console = Console.Out;
+			Console.SetOut(log);
+			// the console's writer locks itself while it writes
+			Func<string, bool> printed = line => { lock (Console.Out) return log.ToString().Contains(line); };
+			try
+			{
+				Host.OnLoop(() =>
+				{
+					Device.wifi = true;
+					receiver = new GameObject("UDPReceiveTester", typeof(UDPReceiveTester));
+					sender = new GameObject("UDPSendTester", typeof(UDPSendTester));
+				});
+				Host.WaitUntil(() => printed("[TEST] RECV 54"));
+				Assert.True(printed("[TEST] Wi-Fi Network is found : 127.0.0.1"));
+			}
+			finally
+			{
+				Console.SetOut(console);
+				Destroy(sender, receiver);
 			}
 		}
 	}
