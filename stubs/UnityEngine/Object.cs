@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+	public enum SendMessageOptions { DontRequireReceiver }
 
 	[AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
 
@@ -27,7 +27,7 @@ namespace UnityEngine
 		public override int GetHashCode() { return base.GetHashCode(); }
 		private static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.mDestroyed; }
 
-		public static void Destroy(Object obj) { PlayerLoop.Destroy(obj, 0); }
+		public static void Destroy(Object obj) { PlayerLoop.Destroy(obj); }
 
 		public static Object Instantiate(Object original) { return Clone(original); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original); }
@@ -115,29 +115,25 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return mComponents.OfType<T>().FirstOrDefault(); }
 		public T[] GetComponents<T>() { return mComponents.OfType<T>().ToArray(); }
-		public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
-		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
+		public T[] GetComponentsInChildren<T>()
 		{
 			var found = new List<T>();
-			Collect(found, includeInactive);
+			Collect(found);
 			return found.ToArray();
 		}
-		private void Collect<T>(List<T> found, bool includeInactive)
+		private void Collect<T>(List<T> found)
 		{
-			if (!includeInactive && !activeInHierarchy) return;
+			if (!activeInHierarchy) return;
 			found.AddRange(mComponents.OfType<T>());
-			foreach (Transform child in mTransform.mChildren.ToArray()) child.gameObject.Collect(found, includeInactive);
+			foreach (Transform child in mTransform.mChildren.ToArray()) child.gameObject.Collect(found);
 		}
 
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
-			bool received = false;
 			foreach (MonoBehaviour b in mComponents.OfType<MonoBehaviour>().ToArray())
-				received |= PlayerLoop.Call(b, methodName, value == null ? new object[0] : new[] { value });
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver! (" + name + ")");
+				PlayerLoop.Call(b, methodName, value == null ? new object[0] : new[] { value });
 		}
 
 		public static GameObject Find(string name)

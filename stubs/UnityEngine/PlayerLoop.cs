@@ -121,7 +121,7 @@ namespace UnityEngine
 	{
 		private static readonly List<MonoBehaviour> sBehaviours = new List<MonoBehaviour>();
 		private static readonly List<GameObject> sGameObjects = new List<GameObject>();
-		private static readonly List<KeyValuePair<Object, float>> sDestroyQueue = new List<KeyValuePair<Object, float>>();
+		private static readonly List<Object> sDestroyQueue = new List<Object>();
 		private static readonly Dictionary<string, MethodInfo> sMethods = new Dictionary<string, MethodInfo>();
 		private static float sFixedTime;
 		internal static volatile bool sQuitRequested;
@@ -144,20 +144,19 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Calls a method by name, as Unity calls its messages; returns whether there was one.</summary>
-		internal static bool Call(MonoBehaviour b, string name, params object[] args)
+		/// <summary>Calls a method by name, as Unity calls its messages.</summary>
+		internal static void Call(MonoBehaviour b, string name, params object[] args)
 		{
 			MethodInfo m = Find(b.GetType(), name);
-			if (m == null) return false;
+			if (m == null) return;
 			int n = m.GetParameters().Length;
-			if (n > args.Length) { if (n == 1 && args.Length == 0) args = new object[] { null }; else return true; }
+			if (n > args.Length) { if (n == 1 && args.Length == 0) args = new object[] { null }; else return; }
 			try
 			{
 				object r = m.Invoke(b, n == 0 ? null : args.Take(n).ToArray());
 				if (r is IEnumerator) b.StartCoroutine((IEnumerator)r);
 			}
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-			return true;
 		}
 
 		internal static void Track(MonoBehaviour b) { lock (sBehaviours) sBehaviours.Add(b); }
@@ -272,21 +271,22 @@ namespace UnityEngine
 			foreach (MonoBehaviour b in Live()) Call(b, "OnApplicationPause", paused);
 		}
 
-		internal static void Destroy(Object obj, float delay)
+		// Destroyed at the end of the frame, as Unity does.
+		internal static void Destroy(Object obj)
 		{
 			if (ReferenceEquals(obj, null)) return;
-			lock (sDestroyQueue) sDestroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+			lock (sDestroyQueue) sDestroyQueue.Add(obj);
 		}
 
 		private static void FlushDestroyed()
 		{
-			KeyValuePair<Object, float>[] due;
+			Object[] due;
 			lock (sDestroyQueue)
 			{
-				due = sDestroyQueue.Where(p => p.Value <= Time.time).ToArray();
-				sDestroyQueue.RemoveAll(p => p.Value <= Time.time);
+				due = sDestroyQueue.ToArray();
+				sDestroyQueue.Clear();
 			}
-			foreach (var p in due) DestroyNow(p.Key);
+			foreach (Object o in due) DestroyNow(o);
 		}
 
 		internal static void DestroyNow(Object obj)
