@@ -222,7 +222,7 @@ namespace Wellanor
 		
 		private void UpdateVirtualTouch(SensorInfo received)
 		{
-			if(mTouchCount == 0) return;
+			if(mTouchCount == 0) { mVirtualTouches = new Touch[0]; return; }
 			
 			// Wellanor Base Resolution
 			Vector2 baseResolution = Screen.WellanorBaseResolution;

@@ -37,14 +37,14 @@ namespace Wellanor.Client
 	/// </summary>
 	public enum ServerPacketType
 	{
-		APP_INFO       = Wellanor.Server.AppPacketType.APPINFO,
+		APP_INFO       = (int)Wellanor.Server.AppPacketType.APPINFO,
 		WAIT_FOR_AUTH  = 0x11000003,
-		ACK            = Wellanor.Server.AppPacketType.ALIVE,
-		NCK            = Wellanor.Server.AppPacketType.INACTIVE,
-		COMMAND        = Wellanor.Server.AppPacketType.COMMAND,
-		DISCONNECT     = Wellanor.Server.AppPacketType.DISCONNECTED,
-		RES_HAS_ICON   = Wellanor.Server.AppPacketType.REP_ICON,
-		RES_NO_ICON    = Wellanor.Server.AppPacketType.NOP_ICON,
-		RES_ICON_CHUNK = Wellanor.Server.AppPacketType.ICONCHUNK
+		ACK            = (int)Wellanor.Server.AppPacketType.ALIVE,
+		NCK            = (int)Wellanor.Server.AppPacketType.INACTIVE,
+		COMMAND        = (int)Wellanor.Server.AppPacketType.COMMAND,
+		DISCONNECT     = (int)Wellanor.Server.AppPacketType.DISCONNECTED,
+		RES_HAS_ICON   = (int)Wellanor.Server.AppPacketType.REP_ICON,
+		RES_NO_ICON    = (int)Wellanor.Server.AppPacketType.NOP_ICON,
+		RES_ICON_CHUNK = (int)Wellanor.Server.AppPacketType.ICONCHUNK
 	}
 }

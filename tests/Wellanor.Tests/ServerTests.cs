@@ -80,6 +80,8 @@ namespace Wellanor.Tests
 				AssertTouch(phone, 1280, 720, ScreenOrientation.Landscape, new Vector2(640, 360), new Vector2(640, 360));
 				AssertTouch(phone, 960, 640, ScreenOrientation.Landscape, new Vector2(480, 320), new Vector2(640, 427));
 				AssertTouch(phone, 768, 1024, ScreenOrientation.Portrait, new Vector2(384, 512), new Vector2(480, 640));
+				// the lifted finger ends its touch, and the frames after that have none
+				Host.WaitUntil(() => { phone.SendData(TestPhone.Sensor(768, 1024, ScreenOrientation.Portrait)); return Wellanor.Input.touches.Length == 0; });
 				Assert.Equal(new Vector3(0.1f, -0.9f, 0.2f), Wellanor.Input.acceleration);
 				Assert.Equal(ScreenOrientation.Portrait, Wellanor.Screen.orientation);
 				Assert.Equal(42, Wellanor.Time.ticks);
@@ -145,6 +147,25 @@ namespace Wellanor.Tests
 				phone.Disconnect();
 				phone.SendBeacon();
 				Assert.NotNull(phone.Receive((int)AppPacketType.APPINFO));
+			}
+		}
+
+		[Fact]
+		public void StoppedServerStaysSuspendedUntilStarted()
+		{
+			using (TestPhone phone = new TestPhone())
+			{
+				phone.Connect();
+				Host.OnLoop(() => mManager.StopServer());
+				Assert.Equal(phone.serverGuid, new Guid(phone.Receive((int)AppPacketType.DISCONNECTED)));
+				// data and beacons while suspended are not answered, and the data receiver goes on
+				phone.SendData(TestPhone.Sensor(1280, 720, ScreenOrientation.Landscape));
+				phone.SendBeacon();
+				Assert.Null(phone.Receive((int)AppPacketType.APPINFO, 0.5));
+				Assert.Equal("Suspended", mManager.GetCurrentStateName());
+				Assert.False(mManager.IsConnected);
+				Host.OnLoop(() => mManager.StartServer());
+				Assert.NotNull(phone.Pair());
 			}
 		}
 

@@ -70,7 +70,7 @@ namespace Wellanor.Client
 				Debug.Log(add.ToString());
 				string ipAddr = add.ToString();
 
-				if (!string.IsNullOrEmpty(ipAddr))
+				if (add.AddressFamily == AddressFamily.InterNetwork)
 				{
 					ClientProperty.networkConf.ip = ipAddr;
 					break;
@@ -94,7 +94,7 @@ namespace Wellanor.Client
 				Debug.Log(add.ToString());
 				string ipAddr = add.ToString();
 
-				if (!string.IsNullOrEmpty(ipAddr))
+				if (add.AddressFamily == AddressFamily.InterNetwork)
 				{
 					ClientProperty.networkConf.ip = ipAddr;
 					break;
@@ -118,7 +118,7 @@ namespace Wellanor.Client
 					foreach (IPAddress add in arrAddr)
 					{
 						string ipAddr = add.ToString();
-						if (!string.IsNullOrEmpty(ipAddr))
+						if (add.AddressFamily == AddressFamily.InterNetwork)
 						{
 							ClientProperty.networkConf.ip = ipAddr;
 							break;

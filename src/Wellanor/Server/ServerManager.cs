@@ -59,7 +59,7 @@ namespace Wellanor.Server
 			foreach (IPAddress addr in addressList)
 			{
 				Debug.Log(addr.ToString());
-				if (addr.ToString().Length != 0)
+				if (addr.AddressFamily == AddressFamily.InterNetwork)
 				{
 					ServerProperty.appInfo.ip = addr.ToString();
 					ServerProperty.appInfo.hostName = strHostName;
@@ -150,6 +150,8 @@ namespace Wellanor.Server
 		public void StopServer()
 		{
 			Disconnect();
+			mStateQueue.Clear();
+			mIsConnected = false;
 			mStateMachine.Change("Suspended");
 			OnServerSuspended();
 		}

@@ -27,14 +27,18 @@ namespace Wellanor.Server
 		private volatile bool requestDataReceiverWillStop = false;
 		private volatile bool requestRestartBroadcastReceiver = false;
 		private volatile bool requestRestartDataReceiver = false;
+		private UnhandledExceptionEventHandler mBroadcastReceiverExceptionHandler;
+		private UnhandledExceptionEventHandler mDataReceiverExceptionHandler;
 		
 		private void BroadcastReceiverThread()
 		{
-			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler((obj, method) => {
+			AppDomain.CurrentDomain.UnhandledException -= mBroadcastReceiverExceptionHandler;
+			mBroadcastReceiverExceptionHandler = new UnhandledExceptionEventHandler((obj, method) => {
 				ServerLog.Error(ServerLog.TAG.Receiver, "BroadcastReceiverThread UnhandledException thrown");
 				requestRestartBroadcastReceiver = true;
 				return;
 			});
+			AppDomain.CurrentDomain.UnhandledException += mBroadcastReceiverExceptionHandler;
 			
 			ServerLog.Info(ServerLog.TAG.Receiver, "Start Broadcast Receiver Thread");
 			while ( true != requestBroadcastReceiverWillStop )
@@ -79,11 +83,13 @@ namespace Wellanor.Server
 
 		private void DataReceiverThread()
 		{
-			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler((obj, method) => {
+			AppDomain.CurrentDomain.UnhandledException -= mDataReceiverExceptionHandler;
+			mDataReceiverExceptionHandler = new UnhandledExceptionEventHandler((obj, method) => {
 				ServerLog.Error(ServerLog.TAG.Receiver, "DataReceiverThread UnhandledException thrown");
 				requestRestartDataReceiver = true;
 				return;
 			});
+			AppDomain.CurrentDomain.UnhandledException += mDataReceiverExceptionHandler;
 			
 			ServerLog.Info(ServerLog.TAG.Receiver, "Start Data Receiver Thread");
 			while ( true != requestDataReceiverWillStop )
@@ -144,7 +150,7 @@ namespace Wellanor.Server
 						case ClientPacketType.DATA:
 						try
 						{
-							if (ServerManager.Instance.GetCurrentStateName().Equals("Suspended")) return;
+							if (ServerManager.Instance.GetCurrentStateName().Equals("Suspended")) break;
 
 							// GUID
 							byte[] packedGuid = PacketUtil.SubArray<byte>(received, 4, 16);
