@@ -113,6 +113,11 @@ public class UIButtonDragMessage : MonoBehaviour
 
     void OnDraggingEnd(DragInfo info)
     {
+        if ( !m_RecvDragEvent )
+        {
+            return;
+        }
+
         m_RecvDragEvent = false;
 
         if (m_Target == null)

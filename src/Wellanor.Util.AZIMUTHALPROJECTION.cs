@@ -29,8 +29,8 @@ public class AzimuthalProjection {
 		float cosTcosDL = Mathf.Cos(t)*Mathf.Cos(l-m_L0);
 		float sinT  = Mathf.Sin(t);
 
-		float c = Mathf.Acos(m_SinT1*sinT + m_CosT1*cosTcosDL);
-		float k = c/Mathf.Sin(c);
+		float c = Mathf.Acos(Mathf.Clamp(m_SinT1*sinT + m_CosT1*cosTcosDL, -1f, 1f));
+		float k = (c == 0f) ? 1f : c/Mathf.Sin(c);
 
 		float x = k*Mathf.Cos(t)*Mathf.Sin(l-m_L0);
 		float y = k*(m_CosT1*sinT - m_SinT1*cosTcosDL);

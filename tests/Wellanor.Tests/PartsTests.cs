@@ -64,6 +64,8 @@ namespace Wellanor.Tests
 			List<Vector2> mapped = projection.GetProjections(new List<Vector2> { new Vector2(0, 0), new Vector2(90, 45) });
 			Assert.Equal(new[] { south, east }, mapped);
 			Assert.Null(projection.GetProjections(new List<Vector2>()));
+			// the centre itself is the origin
+			Assert.Equal(Vector2.zero, new AzimuthalProjection(Vector2.zero).GetProjection(Vector2.zero));
 		}
 
 		[Fact]
@@ -227,9 +229,10 @@ namespace Wellanor.Tests
 				Assert.Equal(2, target.drags);
 				Assert.Equal(new Vector2(216, 316), drag.LastPos);
 
+				// a drag that starts elsewhere neither drags nor ends on the item
 				Frames("touch 600 1100", "touch 604 1104", "touch 610 1110", "release");
-				Host.WaitUntil(() => target.ends == 2);
-				Assert.Equal(2, target.drags);
+				Frames();
+				Assert.Equal(new[] { 2, 1 }, new[] { target.drags, target.ends });
 			}
 			finally
 			{
