@@ -59,6 +59,13 @@ public class SoundManager : Wellanor.Util.Singleton<SoundManager>
 			return;
 		}
 		m_Source.loop = loop;
+		if (loop)
+		{
+			m_Source.clip = setting.Clip;
+			m_Source.volume = setting.Volume;
+			m_Source.Play();
+			return;
+		}
 		m_Source.PlayOneShot(setting.Clip, setting.Volume);
 	}
 

@@ -29,6 +29,7 @@ public class TouchGrid : MonoBehaviour {
 
 	//for random color over time
 	private float m_ColorInterp = 0f;
+	private Color m_RandomColorInterp = Color.blue;
 
     //for storing last recorded touch for when we dont have a touch
 	private Touch m_lastTouch;
@@ -43,7 +44,7 @@ public class TouchGrid : MonoBehaviour {
     {
         //Input detection, touch screen applies an explosive force (TouchGrid supports multitouch)
         bool explode = Input.GetKey(KeyCode.LeftCommand);
-        Color ForceColor = m_StartColor;
+        Color ForceColor = m_RandomiseColor ? m_RandomColorInterp : m_StartColor;
 
         //this works on mobile, and when compiled on handheld
         if (Input.touchCount > 0)
@@ -77,7 +78,7 @@ public class TouchGrid : MonoBehaviour {
             m_StartColor = m_TargetColor;
             m_TargetColor = new Color(UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f));
         }
-        Color RandomColorInterp = m_StartColor + (m_TargetColor - m_StartColor) * m_ColorInterp;
+        m_RandomColorInterp = m_StartColor + (m_TargetColor - m_StartColor) * m_ColorInterp;
     }
 
     //convinience function to help with GUI

@@ -27,7 +27,7 @@ public class WaitForSecondsIgnoreTimeScale : YieldInstruction, IEnumerator
 	
 	void IEnumerator.Reset()
 	{
-		this.mSeconds = 0f;
+		this.mFinishTime = Time.realtimeSinceStartup + this.mSeconds;
 	}
 	
 	public static IEnumerator Wait(float seconds)

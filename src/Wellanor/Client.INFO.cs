@@ -150,6 +150,7 @@ namespace Wellanor
 			}
 			else
 			{
+				UnityEngine.Object.Destroy(tex);
 				return null;
 			}
 		}

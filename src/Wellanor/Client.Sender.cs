@@ -83,11 +83,16 @@ namespace Wellanor
 			UdpClient client = new UdpClient();
 			IPEndPoint endPoint = new IPEndPoint(broadcastAddress, port);
 			
-			// Send
-			client.Send(message, message.Length, endPoint);
-			
-			// Close
-			client.Close();
+			try
+			{
+				// Send
+				client.Send(message, message.Length, endPoint);
+			}
+			finally
+			{
+				// Close
+				client.Close();
+			}
 		}
 		
 		void OnDisable()

@@ -177,6 +177,9 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public bool loop;
+		public AudioClip clip;
+		public float volume = 1f;
+		public void Play() { PlayOneShot(clip, volume); }
 		public void PlayOneShot(AudioClip c, float volumeScale)
 		{
 			if (c == null) return;

@@ -13,7 +13,7 @@ namespace Wellanor.Server
 	{
 		private int lastDispachedFrame;
 		
-		private UdpClient mClient = new UdpClient();
+		private UdpClient mClient;
 		
 		void Start()
 		{

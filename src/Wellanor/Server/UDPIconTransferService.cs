@@ -111,9 +111,15 @@ namespace Wellanor.Server
 		private void Send(byte[] message, BeaconInfo bi)
 		{
 			UdpClient udp = new UdpClient();
-			IPEndPoint end = new IPEndPoint(IPAddress.Parse(bi.ip), bi.port);
-			udp.Send(message, message.Length, end);
-			udp.Close();
+			try
+			{
+				IPEndPoint end = new IPEndPoint(IPAddress.Parse(bi.ip), bi.port);
+				udp.Send(message, message.Length, end);
+			}
+			finally
+			{
+				udp.Close();
+			}
 		}
 	}
 }

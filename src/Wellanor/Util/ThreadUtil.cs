@@ -26,8 +26,9 @@ namespace Wellanor.Util
 			{
 				(action as Action).Invoke();
 			}
-			catch
+			catch (Exception e)
 			{
+				Debug.Log(e.ToString());
 			}
 		}
 	}

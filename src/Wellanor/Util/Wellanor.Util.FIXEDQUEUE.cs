@@ -41,9 +41,9 @@ namespace Wellanor.Util
 		//
 		public void Enqueue(T obj)
 		{
-			q.Enqueue(obj);
 			lock(this)
 			{
+				q.Enqueue(obj);
 				while( q.Count > Limit )
 					q.Dequeue();
 			}

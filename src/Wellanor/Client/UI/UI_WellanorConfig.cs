@@ -148,6 +148,7 @@ namespace Wellanor.Client.UI
             ClientManager.Instance.OnAppListUpdatedEvent += delegate(Dictionary<string, AppInfo> appList)
             {
                 lock (appList)
+                lock (this)
                 {
                     mAppList.Clear();
                     mAppList = new Dictionary<string, AppInfo>(appList);
@@ -161,6 +162,7 @@ namespace Wellanor.Client.UI
             ClientManager.Instance.OnIconTextureUpdatedEvent += delegate(Dictionary<string, Texture2D> iconList)
             {
                 lock (iconList)
+                lock (this)
                 {
                     mIconList.Clear();
                     mIconList = new Dictionary<string, Texture2D>(iconList);
@@ -353,7 +355,7 @@ namespace Wellanor.Client.UI
             {
                 return;
             }
-            lock (mAppList)
+            lock (this)
             {
                 try
                 {
@@ -382,7 +384,7 @@ namespace Wellanor.Client.UI
             {
                 return;
             }
-            lock (mAppList)
+            lock (this)
             {
                 try
                 {
@@ -415,6 +417,7 @@ namespace Wellanor.Client.UI
             m_ConnectedHost.text = subTitle;
 				            
             string iconKey = ClientProperty.connectedApp.appName + ":" + ClientProperty.connectedApp.ip;
+            lock (this)
             if (mIconList.ContainsKey(iconKey)) {
                 Texture2D iconTexture = mIconList[iconKey];
                 if (iconTexture != null)
@@ -428,6 +431,11 @@ namespace Wellanor.Client.UI
                     m_ConnectedAppIcon.mainTexture = null;
                     m_ConnectedAppIcon.gameObject.SetActive(false);
                 }
+            }
+            else
+            {
+                m_ConnectedAppIcon.mainTexture = null;
+                m_ConnectedAppIcon.gameObject.SetActive(false);
             }
 				
             m_ConnectionStatus.gameObject.SetActive(true);
