@@ -147,6 +147,18 @@ namespace Wellanor.Tests
 				phone.Disconnect();
 				phone.SendBeacon();
 				Assert.NotNull(phone.Receive((int)AppPacketType.APPINFO));
+
+				// the game disconnects while the phone's data is still on its way
+				phone.Connect();
+				Host.OnLoop(() =>
+				{
+					mManager.Disconnect();
+					phone.SendData(TestPhone.Sensor(1280, 720, ScreenOrientation.Landscape));
+					System.Threading.Thread.Sleep(300);
+				});
+				Host.WaitUntil(() => mManager.GetCurrentStateName() == "AppInfo" && !mManager.IsConnected);
+				phone.SendBeacon();
+				Assert.NotNull(phone.Receive((int)AppPacketType.APPINFO));
 			}
 		}
 

@@ -225,6 +225,9 @@ namespace Wellanor.Server
 				if (mStateMachine.CurrentName.Equals("Suspended") || 
 				    mStateMachine.CurrentName.Equals("AppInfo"))
 					return;
+				// data still on its way from a phone that has been disconnected
+				if (!ServerProperty.clientGuid.Equals(args[0]))
+					return;
 
 				if (!isFirstDataReceiced)
 				{
