@@ -53,9 +53,14 @@ namespace Wellanor.Tests
 
 		private void Connect()
 		{
+			// the game has handled the connection once it has raised its event
+			bool connected = false;
+			Action onConnected = () => connected = true;
+			mGame.OnClientConnectedEvent += onConnected;
 			Host.WaitUntil(() => GameObject.Find(GameItem) != null, 10);
 			Do("click " + GameItem);
-			Host.WaitUntil(() => ClientManager.Instance.IsConnected && mGame.IsConnected);
+			Host.WaitUntil(() => ClientManager.Instance.IsConnected && mGame.IsConnected && connected);
+			mGame.OnClientConnectedEvent -= onConnected;
 		}
 
 		private void Disconnect()

@@ -87,11 +87,15 @@ namespace Wellanor.Tests
 			};
 		}
 
-		/// <summary>Pairs, then streams data until the game counts the phone as connected.</summary>
+		/// <summary>Pairs, then streams data until the game counts the phone as connected and has raised its event.</summary>
 		public void Connect()
 		{
 			Assert.NotNull(Pair());
-			Host.WaitUntil(() => { SendData(Sensor(1280, 720, ScreenOrientation.Landscape)); return ServerManager.Instance.IsConnected; });
+			bool connected = false;
+			Action onConnected = () => connected = true;
+			ServerManager.Instance.OnClientConnectedEvent += onConnected;
+			Host.WaitUntil(() => { SendData(Sensor(1280, 720, ScreenOrientation.Landscape)); return ServerManager.Instance.IsConnected && connected; });
+			ServerManager.Instance.OnClientConnectedEvent -= onConnected;
 		}
 
 		/// <summary>Asks to disconnect; the game answers and goes back to answering beacons.</summary>
