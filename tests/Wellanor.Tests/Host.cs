@@ -55,6 +55,20 @@ namespace Wellanor.Tests
 			Assert.True(done.Wait(10000), "the player loop did not run");
 		}
 
+		/// <summary>
+		/// Starts a connection, then waits until the condition holds and the game has raised its connected event:
+		/// only then has the game handled the connection (it stops its beacon receiver after it counts the phone connected).
+		/// </summary>
+		public static void Connect(ServerManager game, Action start, Func<bool> condition)
+		{
+			bool connected = false;
+			Action onConnected = () => connected = true;
+			game.OnClientConnectedEvent += onConnected;
+			start();
+			WaitUntil(() => condition() && connected);
+			game.OnClientConnectedEvent -= onConnected;
+		}
+
 		public static void WaitUntil(Func<bool> condition, double seconds = 5)
 		{
 			Stopwatch clock = Stopwatch.StartNew();

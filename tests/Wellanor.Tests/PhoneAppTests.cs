@@ -53,14 +53,8 @@ namespace Wellanor.Tests
 
 		private void Connect()
 		{
-			// the game has handled the connection once it has raised its event
-			bool connected = false;
-			Action onConnected = () => connected = true;
-			mGame.OnClientConnectedEvent += onConnected;
 			Host.WaitUntil(() => GameObject.Find(GameItem) != null, 10);
-			Do("click " + GameItem);
-			Host.WaitUntil(() => ClientManager.Instance.IsConnected && mGame.IsConnected && connected);
-			mGame.OnClientConnectedEvent -= onConnected;
+			Host.Connect(mGame, () => Do("click " + GameItem), () => ClientManager.Instance.IsConnected && mGame.IsConnected);
 		}
 
 		private void Disconnect()

@@ -91,11 +91,8 @@ namespace Wellanor.Tests
 		public void Connect()
 		{
 			Assert.NotNull(Pair());
-			bool connected = false;
-			Action onConnected = () => connected = true;
-			ServerManager.Instance.OnClientConnectedEvent += onConnected;
-			Host.WaitUntil(() => { SendData(Sensor(1280, 720, ScreenOrientation.Landscape)); return ServerManager.Instance.IsConnected && connected; });
-			ServerManager.Instance.OnClientConnectedEvent -= onConnected;
+			Host.Connect(ServerManager.Instance, () => { },
+				() => { SendData(Sensor(1280, 720, ScreenOrientation.Landscape)); return ServerManager.Instance.IsConnected; });
 		}
 
 		/// <summary>Asks to disconnect; the game answers and goes back to answering beacons.</summary>
