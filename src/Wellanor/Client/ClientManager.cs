@@ -153,9 +153,7 @@ namespace Wellanor.Client
 
 			if (mGATrackingQueue.Count > 0)
 			{
-				string url;
-				url = mGATrackingQueue.Dequeue();
-				Native.TrackPageView(url);
+				Native.TrackPageView(mGATrackingQueue.Dequeue());
 			}
 		}
 
@@ -430,14 +428,14 @@ namespace Wellanor.Client
 
 		void ExecuteCommandFromServer_Impl(ServerCommandType type, params System.Object[] args)
 		{
-			CommandExecutionService mService = mStateMachine.Current.GetService<CommandExecutionService>();
-			if (mService == null)
+			CommandExecutionService service = mStateMachine.Current.GetService<CommandExecutionService>();
+			if (service == null)
 				return;
 
-			if (!mService.IsServiceEnabled())
+			if (!service.IsServiceEnabled())
 				return;
 
-			mService.Execute(type, args);
+			service.Execute(type, args);
 		}
 
 		/// <summary>
@@ -541,8 +539,7 @@ namespace Wellanor.Client
 
 		public void OnManagerResumed()
 		{
-			bool isBeacon;
-			isBeacon = mStateMachine.CurrentName.Equals("Beacon");
+			bool isBeacon = mStateMachine.CurrentName.Equals("Beacon");
 			if (OnManagerResumedEvent != null)
 				OnManagerResumedEvent(isBeacon);
 
@@ -614,9 +611,7 @@ namespace Wellanor.Client
 					if (ClientProperty.useConnectionResume)
 					{
 						ClientLog.Info(ClientLog.TAG.Manager, "Load Connection =================================");
-						bool isResumable = ResumeConection();
-
-						if (isResumable)
+						if (ResumeConection())
 						{
 							Reconnect(ClientProperty.connectedApp);
 						}
@@ -662,9 +657,7 @@ namespace Wellanor.Client
 				if (!string.IsNullOrEmpty(savedDate))
 				{
 					DateTime oldDate;
-					bool isParse = DateTime.TryParse(savedDate, out oldDate);
-
-					if (isParse)
+					if (DateTime.TryParse(savedDate, out oldDate))
 					{
 						TimeSpan compare = DateTime.Now - oldDate;
 						if (compare.Days < 1 && compare.Hours < 1)

@@ -102,8 +102,7 @@ namespace Wellanor.Client
 			}
 
 			// check wifi status
-			bool isWifiEnable = Native.IsWifiEnable();
-			if (isWifiEnable)
+			if (Native.IsWifiEnable())
 			{
 				string IPAddress = Native.GetWifiIpAddress();
 				Debug.Log("CLI Mng Android Wi-Fi Network searching...  N=" + IPAddress);
@@ -136,8 +135,7 @@ namespace Wellanor.Client
 			ClientProperty.networkConf.ip = Network.player.ipAddress;
 
 			// check wifi status
-			bool isWifiEnable = Native.IsWifiEnable();
-			if (isWifiEnable)
+			if (Native.IsWifiEnable())
 			{
 				string IPAddress = Native.GetWifiIpAddress();
 				Debug.Log("CLI Mng iOS Wi-Fi Network searching...  N=" + IPAddress);

@@ -77,13 +77,13 @@ namespace Wellanor.Client
 						        ServerCommandType cmdType = (ServerCommandType)BitConverter.ToInt32(buffer, 4);
 						        Guid serverGuid = new Guid(buffer.SubArray(8, 16));
 
-						        byte[] depth = null;
+						        byte[] commandArgs = null;
 						        if (buffer.Length > 24)
 						        {
-						            depth = buffer.SubArray(24, buffer.Length - 24);
+						            commandArgs = buffer.SubArray(24, buffer.Length - 24);
 						        }
 
-						        Singleton<ClientManager>.Instance.DispatchEvent(ServerPacketType.COMMAND, cmdType, serverGuid, depth);
+						        Singleton<ClientManager>.Instance.DispatchEvent(ServerPacketType.COMMAND, cmdType, serverGuid, commandArgs);
 						        break;
 					      	}
 
@@ -110,13 +110,13 @@ namespace Wellanor.Client
 					      	{
 						        Guid guid = new Guid(buffer.SubArray(4, 16));
 
-						        int total = BitConverter.ToInt32(buffer.SubArray(20, 4), 0);
+						        int chunkNo = BitConverter.ToInt32(buffer.SubArray(20, 4), 0);
 						        int size = BitConverter.ToInt32(buffer.SubArray(24, 4), 0);
 						        byte[] chunk = buffer.SubArray(28, size);
 
-						        ClientLog.Info(ClientLog.TAG.Receiver, "ICON_CHUNK> " + guid + "  " + total + "  " + size + "  " + chunk.Length);
+						        ClientLog.Info(ClientLog.TAG.Receiver, "ICON_CHUNK> " + guid + "  " + chunkNo + "  " + size + "  " + chunk.Length);
 
-						        Singleton<ClientManager>.Instance.DispatchEvent(ServerPacketType.RES_ICON_CHUNK, guid, total, size, chunk);
+						        Singleton<ClientManager>.Instance.DispatchEvent(ServerPacketType.RES_ICON_CHUNK, guid, chunkNo, size, chunk);
 						        break;
 					      	}
 
@@ -144,8 +144,7 @@ namespace Wellanor.Client
 			// get packet type
 			byte[] typeBuff = new byte[4];
 			Buffer.BlockCopy(received, 0, typeBuff, 0, 4);
-			int val = BitConverter.ToInt32(typeBuff, 0);
-			return (ServerPacketType)val;
+			return (ServerPacketType)BitConverter.ToInt32(typeBuff, 0);
 		}
 
 		/// <summary>

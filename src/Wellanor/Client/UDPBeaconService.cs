@@ -2,6 +2,7 @@ using MsgPack;
 using System;
 using System.Collections;
 using UnityEngine;
+using Wellanor.Server;
 
 namespace Wellanor.Client
 {
@@ -41,9 +42,7 @@ namespace Wellanor.Client
         {
             while (isServiceEnabled)
             {
-                bool isWifiEnabled = Native.IsWifiEnable();
-
-                if (isWifiEnabled)
+                if (Native.IsWifiEnable())
                 {
                     // Wi-Fi情報を更新
                     string wifiIp = ClientNetworkUtil.getIpAddress();
@@ -84,7 +83,7 @@ namespace Wellanor.Client
         {
             var packer = new ObjectPacker();
             byte[] info = packer.Pack(new BeaconInfo(id, ip, port, device, guid));
-            byte[] composed = Util.PacketUtil.Combine(0x10000000, info);
+            byte[] composed = Util.PacketUtil.Combine((int)ClientPacketType.BEACON, info);
             return composed;
         }
 

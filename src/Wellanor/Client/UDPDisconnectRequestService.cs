@@ -1,4 +1,5 @@
 using UnityEngine;
+using Wellanor.Server;
 
 namespace Wellanor.Client
 {
@@ -34,13 +35,13 @@ namespace Wellanor.Client
                 return;
             }
 
-            byte[] message = CreateReplyMessage();
+            byte[] message = CreateMessage();
             Send(message);
         }
 
-        byte[] CreateReplyMessage()
+        byte[] CreateMessage()
         {
-            byte[] bytes = Util.PacketUtil.Combine(0x10000006, ClientProperty.clientGuid.ToByteArray()); 
+            byte[] bytes = Util.PacketUtil.Combine((int)ClientPacketType.DISCONNECT, ClientProperty.clientGuid.ToByteArray()); 
             return bytes;
         }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Wellanor.Server;
 
 namespace Wellanor.Client
 {
@@ -19,17 +20,17 @@ namespace Wellanor.Client
 
         // 受信したchunkの入れ物1
         // 複数台からの要求用に、GUIDがキーの辞書
-        private Dictionary<Guid, Dictionary<int, InnerClass>> mReceived;
+        private Dictionary<Guid, Dictionary<int, ReceivedChunk>> mReceived;
 
         // 受信したchunkの入れ物2
         // 組み合わせ
-        private class InnerClass
+        private class ReceivedChunk
         {
             public int chunkNo;
             public int size;
             public byte[] data;
 
-            public InnerClass(int chunkNo, int size, byte[] data)
+            public ReceivedChunk(int chunkNo, int size, byte[] data)
             {
                 this.chunkNo = chunkNo;
                 this.size = size;
@@ -41,7 +42,7 @@ namespace Wellanor.Client
         {
             mRequestQueue = new Queue<IconInfo>();
             mFoundBeacons = new Dictionary<Guid, IconInfo>();
-            mReceived = new Dictionary<Guid, Dictionary<int, InnerClass>>();
+            mReceived = new Dictionary<Guid, Dictionary<int, ReceivedChunk>>();
         }
 
         public override void StartService()
@@ -80,7 +81,7 @@ namespace Wellanor.Client
         {
             var packer = new ObjectPacker();
             byte[] info = packer.Pack(new BeaconInfo(id, ip, port, device, guid));
-            byte[] composed = Util.PacketUtil.Combine(0x10000007, info);
+            byte[] composed = Util.PacketUtil.Combine((int)ClientPacketType.REQ_ICON, info);
             return composed;
         }
 
@@ -128,10 +129,10 @@ namespace Wellanor.Client
                 var sender = new UDPSender();
                 sender.Init(info.appInfo.ip, info.appInfo.port);
 
-                int chunks = (int)info.chunkCount;
+                int chunks = info.chunkCount;
                 for (int i = 0; i < chunks; i++)
                 {
-                    byte[] ret = Util.PacketUtil.Combine(0x10000008, ClientProperty.networkConf.temporaryGuid.ToByteArray(), BitConverter.GetBytes(i));
+                    byte[] ret = Util.PacketUtil.Combine((int)ClientPacketType.REQ_ICON_CHUNK, ClientProperty.networkConf.temporaryGuid.ToByteArray(), BitConverter.GetBytes(i));
                     sender.SendBytes(ret);
                 }
                 sender.Close();
@@ -148,7 +149,7 @@ namespace Wellanor.Client
                 return;
             }
 
-            int chunkCount = (int)mFoundBeacons[guid].chunkCount;
+            int chunkCount = mFoundBeacons[guid].chunkCount;
             if (chunkNo < 0 || chunkNo >= chunkCount)
             {
                 return;
@@ -161,13 +162,13 @@ namespace Wellanor.Client
 
             if (!mReceived.ContainsKey(guid))
             {
-                mReceived.Add(guid, new Dictionary<int, InnerClass>());
+                mReceived.Add(guid, new Dictionary<int, ReceivedChunk>());
             }
 
-            Dictionary<int, InnerClass> chunks = mReceived[guid];
+            Dictionary<int, ReceivedChunk> chunks = mReceived[guid];
             if (!chunks.ContainsKey(chunkNo))
             {
-                chunks.Add(chunkNo, new InnerClass(chunkNo, size, data));
+                chunks.Add(chunkNo, new ReceivedChunk(chunkNo, size, data));
             }
 
             CheckTransferComplete(guid);
@@ -175,20 +176,20 @@ namespace Wellanor.Client
 
         private void CheckTransferComplete(Guid guid)
         {
-            Dictionary<int, InnerClass> chunks = mReceived[guid];
+            Dictionary<int, ReceivedChunk> chunks = mReceived[guid];
 
             // 全chunkについて確認
-            int total = (int)mFoundBeacons[guid].chunkCount;
+            int total = mFoundBeacons[guid].chunkCount;
             int len = chunks.Count;
 
             if (total == len)
             {
                 // 受信したchunkの合計サイズがアイコンサイズと一致するか確認
-                long bufferSize = (long)mFoundBeacons[guid].iconBufferSize;
+                long bufferSize = mFoundBeacons[guid].iconBufferSize;
                 long receivedSize = 0;
                 for (int i = 0; i < total; i++)
                 {
-                    InnerClass c;
+                    ReceivedChunk c;
                     if (!chunks.TryGetValue(i, out c))
                     {
                         return;
@@ -206,7 +207,7 @@ namespace Wellanor.Client
                 int offset = 0;
                 for (int i = 0; i < total; i++)
                 {
-                    InnerClass c = chunks[i];
+                    ReceivedChunk c = chunks[i];
                     Buffer.BlockCopy(c.data, 0, merge, offset, c.size);
                     offset += c.size;    
                 }

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Wellanor.Server;
 
 namespace Wellanor.Client
 {
@@ -58,7 +59,7 @@ namespace Wellanor.Client
         byte[] CreateMessage()
         {
             byte[] guidBytes = ClientProperty.clientGuid.ToByteArray();
-            byte[] composed = Util.PacketUtil.Combine(0x10000005, guidBytes);
+            byte[] composed = Util.PacketUtil.Combine((int)ClientPacketType.KEEP_ALIVE, guidBytes);
             return composed;
         }
     }

@@ -2,6 +2,7 @@ using MsgPack;
 using System;
 using System.Collections;
 using UnityEngine;
+using Wellanor.Server;
 
 namespace Wellanor.Client
 {
@@ -103,7 +104,7 @@ namespace Wellanor.Client
             byte[] guidBytes = mAuthGuid.ToByteArray();
             byte[] devByte = packer.Pack(ClientProperty.networkConf);
 
-            byte[] composed = Util.PacketUtil.Combine(0x10000003, guidBytes, devByte);
+            byte[] composed = Util.PacketUtil.Combine((int)ClientPacketType.WAIT_FOR_AUTH, guidBytes, devByte);
 
             return composed;
         }

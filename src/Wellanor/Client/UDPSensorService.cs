@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using MsgPack;
 using UnityEngine;
+using Wellanor.Server;
 
 namespace Wellanor.Client
 {
@@ -149,7 +150,7 @@ namespace Wellanor.Client
             var packer = new ObjectPacker();
             byte[] info = packer.Pack(mInfo);
             byte[] guidBytes = ClientProperty.clientGuid.ToByteArray();
-            byte[] composed = Util.PacketUtil.Combine(0x10000004, guidBytes, info);
+            byte[] composed = Util.PacketUtil.Combine((int)ClientPacketType.DATA, guidBytes, info);
             return composed;
         }
     }

@@ -39,7 +39,7 @@ namespace Wellanor.Client.UI
                         obj.transform.rotation = Quaternion.identity;
                         obj.transform.localScale = Vector3.one;
 
-                        obj.transform.localPosition = (Vector3)ScreenToUIPos(touch.position);
+                        obj.transform.localPosition = ScreenToUIPos(touch.position);
 
                         m_TouchEffectList.Add(touch.fingerId, obj);
                     }
@@ -52,7 +52,7 @@ namespace Wellanor.Client.UI
                     }
                     else
                     {
-                        m_TouchEffectList[touch.fingerId].transform.localPosition = (Vector3)ScreenToUIPos(touch.position);
+                        m_TouchEffectList[touch.fingerId].transform.localPosition = ScreenToUIPos(touch.position);
                     }
                 }
             }

@@ -424,7 +424,7 @@ namespace Wellanor.Client.UI
                 {
                     m_ConnectedAppIcon.mainTexture = iconTexture;
                     m_ConnectedAppIcon.SetDirty();
-                    (m_ConnectedAppIcon as UIWidget).gameObject.SetActive(true);
+                    m_ConnectedAppIcon.gameObject.SetActive(true);
                 }
                 else
                 {
@@ -676,7 +676,6 @@ namespace Wellanor.Client.UI
 
 		public void MoveScrollArea(bool isUpper)
 		{
-            bool isPortrait = mCachedOrientation == ScreenOrientation.Portrait;
 			if (isUpper)
 			{
                 m_ScrollViewActive.SlideIn();
@@ -720,7 +719,7 @@ namespace Wellanor.Client.UI
 
             Action<float> onValueUpdate = (v) =>
             {
-                Color32 color32 = (Color32)m_Back.color;
+                Color32 color32 = m_Back.color;
                 color32.a = (byte)v;
                 m_Back.color = color32;
             };
@@ -793,7 +792,7 @@ namespace Wellanor.Client.UI
             mConfigPanelMoving = true;
             Action<float> onValueUpdate = (v) =>
             {
-                Color32 color32 = (Color32)m_Back.color;
+                Color32 color32 = m_Back.color;
                 color32.a = (byte)v;
                 m_Back.color = color32;
             };
