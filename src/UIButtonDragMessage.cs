@@ -135,7 +135,7 @@ public class UIButtonDragMessage : MonoBehaviour
     {
         Ray ray = UIManager.Instance.UICam.camera.ScreenPointToRay(pos);
 
-        // 対象レイヤを作成(Camera & REceiverKind
+        // 対象レイヤを作成(Camera & EventReceiverMask)
         int layerMask = UIManager.Instance.UICam.camera.cullingMask & UIManager.Instance.UICam.eventReceiverMask;
         float maxRange = 100f;
         RaycastHit hit;

@@ -237,7 +237,7 @@ namespace Wellanor
 			// Case : Portrait
 			if(current == ScreenOrientation.Portrait || current == ScreenOrientation.PortraitUpsideDown)
 			{
-				float modifier = (float)baseResolution.y / (float)received.displayWidth;
+				float modifier = baseResolution.y / (float)received.displayWidth;
 				
 				for(int i = 0; i < mTouchCount; i++)
 				{
@@ -255,7 +255,7 @@ namespace Wellanor
 			// Case : Landscape
 			else
 			{
-				float modifier = (float)baseResolution.y / (float)received.displayHeight;
+				float modifier = baseResolution.y / (float)received.displayHeight;
 				
 				for(int i = 0; i < mTouchCount; i++)
 				{

@@ -66,7 +66,7 @@ namespace Wellanor.Tests
 			for (int i = 0; i < 15; i++)
 			{
 				Send(ClientPacketType.WAIT_FOR_AUTH, clientGuid.ToByteArray(), Pack(beacon));
-				byte[] reply = Receive(0x11000003, 0.2);
+				byte[] reply = Receive((int)Wellanor.Client.ServerPacketType.WAIT_FOR_AUTH, 0.2);
 				if (reply != null)
 				{
 					serverGuid = new Guid(PacketUtil.SubArray(reply, 16, 16));

@@ -33,7 +33,7 @@ namespace Wellanor.Server
 		private void BroadcastReceiverThread()
 		{
 			AppDomain.CurrentDomain.UnhandledException -= mBroadcastReceiverExceptionHandler;
-			mBroadcastReceiverExceptionHandler = new UnhandledExceptionEventHandler((obj, method) => {
+			mBroadcastReceiverExceptionHandler = new UnhandledExceptionEventHandler((sender, args) => {
 				ServerLog.Error(ServerLog.TAG.Receiver, "BroadcastReceiverThread UnhandledException thrown");
 				requestRestartBroadcastReceiver = true;
 				return;
@@ -59,9 +59,9 @@ namespace Wellanor.Server
 						try
 						{
 							// Beacon Info
-							byte[] beaconHash = PacketUtil.SubArray<byte>(received, 4, received.Length - 4);
+							byte[] packedBeacon = PacketUtil.SubArray<byte>(received, 4, received.Length - 4);
 	
-							BeaconInfo beacon = PacketUtil.Unpack<BeaconInfo>(beaconHash);
+							BeaconInfo beacon = PacketUtil.Unpack<BeaconInfo>(packedBeacon);
 							ServerLog.Info(ServerLog.TAG.Receiver, "BEACON RECV> " + beacon.Dump());
 							
 							// dispatch event
@@ -84,7 +84,7 @@ namespace Wellanor.Server
 		private void DataReceiverThread()
 		{
 			AppDomain.CurrentDomain.UnhandledException -= mDataReceiverExceptionHandler;
-			mDataReceiverExceptionHandler = new UnhandledExceptionEventHandler((obj, method) => {
+			mDataReceiverExceptionHandler = new UnhandledExceptionEventHandler((sender, args) => {
 				ServerLog.Error(ServerLog.TAG.Receiver, "DataReceiverThread UnhandledException thrown");
 				requestRestartDataReceiver = true;
 				return;

@@ -75,8 +75,8 @@ namespace Wellanor.Server
 		private byte[] CreateReplyMessage()
 		{
 			ObjectPacker packer = new ObjectPacker();
-			byte[] mIconInfoRaw = packer.Pack(mIconInfo);
-			byte[] message = mTransferEnable ? PacketUtil.Combine((int)AppPacketType.REP_ICON, new [] { mIconInfoRaw }) : PacketUtil.Combine((int)AppPacketType.NOP_ICON);
+			byte[] iconInfoRaw = packer.Pack(mIconInfo);
+			byte[] message = mTransferEnable ? PacketUtil.Combine((int)AppPacketType.REP_ICON, new [] { iconInfoRaw }) : PacketUtil.Combine((int)AppPacketType.NOP_ICON);
 			return message;
 		}
 		

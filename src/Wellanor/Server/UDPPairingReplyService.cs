@@ -50,10 +50,10 @@ namespace Wellanor.Server
         }
         private byte [] CreateReplyMessage ()
         {
-            byte [] headerBytes = ServerProperty.clientGuid.ToByteArray();
-            byte [] bodyBytes = ServerProperty.serverGuid.ToByteArray();
-            byte [] result = Wellanor.Util.PacketUtil.Combine(0x11000003,
-                                                             new byte [] [] { headerBytes, bodyBytes });
+            byte [] clientGuidBytes = ServerProperty.clientGuid.ToByteArray();
+            byte [] serverGuidBytes = ServerProperty.serverGuid.ToByteArray();
+            byte [] result = Wellanor.Util.PacketUtil.Combine((int)Wellanor.Client.ServerPacketType.WAIT_FOR_AUTH,
+                                                             new byte [] [] { clientGuidBytes, serverGuidBytes });
             return result;
         }
         private void Send (byte [] message)
