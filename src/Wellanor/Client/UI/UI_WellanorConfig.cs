@@ -417,20 +417,14 @@ namespace Wellanor.Client.UI
             m_ConnectedHost.text = subTitle;
 				            
             string iconKey = ClientProperty.connectedApp.appName + ":" + ClientProperty.connectedApp.ip;
+            Texture2D iconTexture;
             lock (this)
-            if (mIconList.ContainsKey(iconKey)) {
-                Texture2D iconTexture = mIconList[iconKey];
-                if (iconTexture != null)
-                {
-                    m_ConnectedAppIcon.mainTexture = iconTexture;
-                    m_ConnectedAppIcon.SetDirty();
-                    m_ConnectedAppIcon.gameObject.SetActive(true);
-                }
-                else
-                {
-                    m_ConnectedAppIcon.mainTexture = null;
-                    m_ConnectedAppIcon.gameObject.SetActive(false);
-                }
+                mIconList.TryGetValue(iconKey, out iconTexture);
+            if (iconTexture != null)
+            {
+                m_ConnectedAppIcon.mainTexture = iconTexture;
+                m_ConnectedAppIcon.SetDirty();
+                m_ConnectedAppIcon.gameObject.SetActive(true);
             }
             else
             {
